@@ -169,8 +169,7 @@ namespace UnityEngine
         public static void RunFrame()
         {
             foreach (var behaviour in scene.SelectMany(g => g.components).OfType<MonoBehaviour>().ToList())
-                if (behaviour)
-                    Send(behaviour, "Update");
+                Send(behaviour, "Update");
 
             doomed.ForEach(Remove);
             doomed.Clear();
