@@ -291,7 +291,7 @@ namespace EatBloodbugs
                 if (canned.useBuff && canned.buff != null)
                     canned.buff.Initialize();
 
-                if (canned.buff != null)
+                if (canned.useBuff && canned.buff != null)
                     player.Buff(canned.buff);
             }
             else
