@@ -289,10 +289,10 @@ namespace EatBloodbugs
                 player.Heal(canned.healAmount);
 
                 if (canned.useBuff && canned.buff != null)
+                {
                     canned.buff.Initialize();
-
-                if (canned.useBuff && canned.buff != null)
                     player.Buff(canned.buff);
+                }
             }
             else
             {
