@@ -96,7 +96,7 @@ namespace EatBloodbugs
                 hand.holdTarget,
                 hand.handhold != null ? hand.handhold.transform : null,
                 hand.grabTarget != null ? hand.grabTarget.transform : null,
-                (hand.currentInteract as Component) != null && (hand.currentInteract as Component) ? (hand.currentInteract as Component).transform : null
+                hand.currentInteract is Component interact && interact != null ? interact.transform : null
             };
 
             // Candidates are tried in order, so the hold target wins over the handhold, grab
@@ -154,8 +154,8 @@ namespace EatBloodbugs
                     hand.id, hand.interactState, Name(hand.holdTarget),
                     Name(hand.handhold != null ? hand.handhold.transform : null),
                     Name(hand.grabTarget != null ? hand.grabTarget.transform : null),
-                    (hand.currentInteract as Component) is Component b && b != null
-                        ? Name(b.transform) + " (" + b.GetType().Name + ")" : "none"));
+                    hand.currentInteract is Component interact && interact != null
+                        ? Name(interact.transform) + " (" + interact.GetType().Name + ")" : "none"));
             }
         }
 
