@@ -267,11 +267,11 @@ namespace EatBloodbugs
             return can;
         }
 
-       /// <summary>
-       /// Kills and removes the bug, then gives the player the cached food's grip, heal and buff,
-       /// or the configured Heal and Grip when no food was found.
-       /// </summary>
-       private static void Eat(ENT_Player player, GameEntity bug)
+        /// <summary>
+        /// Kills and removes the bug, then gives the player the cached food's grip, heal and buff,
+        /// or the configured Heal and Grip when no food was found.
+        /// </summary>
+        private static void Eat(ENT_Player player, GameEntity bug)
         {
             // Kill it and remove its object.
             bug.Kill("gib");
